@@ -1,0 +1,7 @@
+namespace PMS.Shared.Core.Enums
+{
+    public enum SeverityLevel
+    {
+        ERROR
+    }
+}
