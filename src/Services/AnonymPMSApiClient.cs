@@ -126,7 +126,7 @@ namespace PMS.Blazor.Services.Http.Core.Services
         {
             string uri = GenerateUri(controller: controller, endpoint: endpoint, entityId: null, cultureCode: cultureCode, loadReferences: null, skip: null, take: null);
 
-            var response = await httpClient.PutAsJsonAsync(uri, (object)entityDTO);
+            var response = await httpClient.PutAsJsonAsync(uri, entityDTO);
 
             return await GetResult<List<T>>(uri, response);
         }
@@ -135,7 +135,7 @@ namespace PMS.Blazor.Services.Http.Core.Services
         {
             string uri = GenerateUri(controller: controller, endpoint: endpoint, entityId: entityId, cultureCode: cultureCode, loadReferences: null, skip: null, take: null);
 
-            var response = await httpClient.PutAsJsonAsync(uri, (object)entityDTO);
+            var response = await httpClient.PutAsJsonAsync(uri, entityDTO);
 
             return await GetResult<T>(uri, response);
         }

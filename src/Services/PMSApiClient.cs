@@ -136,7 +136,7 @@ namespace PMS.Blazor.Services.Http.Core.Services
         {
             string uri = GenerateUri(controller: controller, endpoint: endpoint, entityId: null, cultureCode: cultureCode, loadReferences: null, skip: null, take: null);
 
-            var response = await httpClient.PutAsJsonAsync(uri, (object)entityDTO, serializerOptions);
+            var response = await httpClient.PutAsJsonAsync(uri, entityDTO, serializerOptions);
 
             return await GetResult<List<T>>(uri, response);
         }
@@ -145,7 +145,7 @@ namespace PMS.Blazor.Services.Http.Core.Services
         {
             string uri = GenerateUri(controller: controller, endpoint: endpoint, entityId: entityId, cultureCode: cultureCode, loadReferences: null, skip: null, take: null);
 
-            var response = await httpClient.PutAsJsonAsync(uri, (object)entityDTO, serializerOptions);
+            var response = await httpClient.PutAsJsonAsync(uri, entityDTO, serializerOptions);
 
             return await GetResult<T>(uri, response);
         }
